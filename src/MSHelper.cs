@@ -53,7 +53,7 @@ namespace MSAmanda.CommandLine
             _logFileWriter.Close();
         }
 
-        public void WriteMessage(string message, bool consoleOutput)
+        public void WriteMessage(string message, bool consoleOutput = true)
         {
             if (consoleOutput)
             {

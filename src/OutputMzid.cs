@@ -9,7 +9,6 @@ using System.Text;
 using System.Xml;
 using MSAmanda.MzMl;
 using MSAmanda.Utils;
-using MSAmanda.Utils.Interfaces;
 using MSAmanda.Utils.Output;
 
 namespace MSAmanda.CommandLine
@@ -909,8 +908,8 @@ namespace MSAmanda.CommandLine
             enz.missedCleavages = Settings.MissedCleavages;
 
             enz.semiSpecificSpecified = true;
-            // Any specificity other than Specific is reported as semi-specific.
-            enz.semiSpecific = Settings.MyEnzyme.Specificity != EnzymeSpecificity.Specific;
+            // Any specificity other than FULL is reported as semi-specific.
+            enz.semiSpecific = Settings.MyEnzyme.Specificity != Enzyme.CLEAVAGE_SPECIFICITY.FULL;
 
             enz.EnzymeName = new ParamListType {Items = new List<AbstractParamType>()};
             enz.EnzymeName.Items.Add(new CVParamType
@@ -1055,11 +1054,11 @@ namespace MSAmanda.CommandLine
             // Any unit other than Dalton or Millimass is written as ppm.
             switch (tol.Unit)
             {
-                case MassUnit.Dalton:
+                case MassUnit.DA:
                     cv.unitName = "dalton";
                     cv.unitAccession = "UO:0000221";
                     break;
-                case MassUnit.Millimass:
+                case MassUnit.MMU:
                     cv.unitName = "milli";
                     cv.unitAccession = "UO:0010009";
                     break;

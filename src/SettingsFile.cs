@@ -838,7 +838,7 @@ namespace MSAmanda.CommandLine
                                 var peplength = 0;
                                 if (!Int32.TryParse(reader.Value, out peplength))
                                     result = false;
-                                if (peplength < 0 && peplength > 20)
+                                if (peplength < 0 || peplength > 20)
                                 {
                                     _helper.WriteMessage("Cannot parse minimum peptide length parameter value, must be between 0 and 20. Parameter is set to 6 (default)");
                                     result = false;
@@ -850,7 +850,7 @@ namespace MSAmanda.CommandLine
                                 var maxpeplength = 0;
                                 if (!Int32.TryParse(reader.Value, out maxpeplength))
                                     result = false;
-                                if (maxpeplength < 0 && maxpeplength > 60)
+                                if (maxpeplength < 0 || maxpeplength > 60)
                                 {
                                     _helper.WriteMessage("Cannot parse maximum peptide length parameter value, must be between 0 and 30. Parameter is set to 20 (default)");
                                     result = false;
