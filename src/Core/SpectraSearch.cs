@@ -182,7 +182,7 @@ namespace MSAmanda.Core
                 foreach (var i in window.OrderByDescending(i => prepared.Intensity[i]))
                 {
                     prepared.WindowRank[i] = ++rank;
-                    for (var depth = Math.Max(rank, 1); depth <= MaxDepth; depth++)
+                    for (var depth = rank; depth <= MaxDepth; depth++)
                     {
                         prepared.KeptIntensity[depth] += prepared.Intensity[i];
                     }
