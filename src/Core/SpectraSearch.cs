@@ -208,11 +208,20 @@ namespace MSAmanda.Core
         /// </summary>
         private List<AMassCentroid> Deisotope(List<AMassCentroid> peaks)
         {
+            // peaks are sorted by m/z, so only the few around one step below each peak are looked at
+            var positions = peaks.Select(p => p.Position).ToArray();
             return peaks.Where(peak =>
             {
-                var step = ChemicalUtils.IsotopeStep / Math.Max((int)peak.Charge, 1);
+                var below = peak.Position - ChemicalUtils.IsotopeStep / Math.Max((int)peak.Charge, 1);
                 var tolerance = _settings.Ms2Tolerance.InDalton(peak.Position);
-                return !peaks.Any(other => other.Intensity > peak.Intensity && Math.Abs(peak.Position - other.Position - step) <= tolerance);
+                for (var i = LowerBound(positions, below - tolerance); i < positions.Length && positions[i] <= below + tolerance; i++)
+                {
+                    if (peaks[i].Intensity > peak.Intensity)
+                    {
+                        return false;
+                    }
+                }
+                return true;
             }).ToList();
         }
 
