@@ -696,7 +696,7 @@ namespace MSAmanda.CommandLine
             xw.WriteAttributeString("calculatedMassToCharge", specItem.calculatedMassToCharge.ToString(CultureInfo.InvariantCulture));
             xw.WriteAttributeString("peptide_ref", specItem.peptide_ref);
             xw.WriteAttributeString("rank", specItem.rank.ToString(CultureInfo.InvariantCulture));
-            xw.WriteAttributeString("passThreshold", specItem.passThreshold.ToString());
+            xw.WriteAttributeString("passThreshold", XmlConvert.ToString(specItem.passThreshold));
 
             foreach (PeptideEvidenceRefType type in specItem.PeptideEvidenceRef)
             {

@@ -1,6 +1,8 @@
 using System.Globalization;
 using System.IO.Compression;
 using System.Xml.Linq;
+using System.Xml.Serialization;
+using MSAmanda.MzMl;
 using MSAmanda.Utils.Output;
 
 namespace MSAmandaCommandLine.Tests
@@ -27,6 +29,8 @@ namespace MSAmandaCommandLine.Tests
             var doc = Unzip(ws.PathOf("data/example_output.mzid.gz"));
 
             Assert.Equal("MzIdentML", doc.Root.Name.LocalName);
+            using (var reader = doc.CreateReader())
+                Assert.True(((MzIdentMLType)new XmlSerializer(typeof(MzIdentMLType)).Deserialize(reader)).DataCollection.AnalysisData.SpectrumIdentificationList[0].SpectrumIdentificationResult[0].SpectrumIdentificationItem[0].passThreshold);
             Assert.Equal(new[] { "cvList", "AnalysisSoftwareList", "SequenceCollection", "AnalysisCollection", "AnalysisProtocolCollection", "DataCollection" },
                 doc.Root.Elements().Select(e => e.Name.LocalName));
             var results = doc.Descendants(Mzid + "SpectrumIdentificationResult").ToList();
