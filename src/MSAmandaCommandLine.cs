@@ -317,7 +317,7 @@ namespace MSAmanda.CommandLine
                 }
 
                 _outputParameters.Folderpath = folder;
-                _outputParameters.FilenameWithoutExtension = Path.GetFileName(_outputParameters.OutputFilename);
+                _outputParameters.FilenameWithoutExtension = Path.GetFileNameWithoutExtension(_outputParameters.OutputFilename);
 
                 if (_outputParameters.IsFolder)
                 {

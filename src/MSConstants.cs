@@ -121,10 +121,7 @@ namespace MSAmanda.CommandLine
         public const string AccNterm = "MS:1001189";
         public const string AccCterm = "MS:1001190";
         public const string AccProtNterm = "MS:1002057";
-        /// <summary>
-        /// Same accession text as AccCterm, so a lookup by accession cannot tell the two apart.
-        /// </summary>
-        public const string AccProtCterm = "MS:1001190";
+        public const string AccProtCterm = "MS:1002058";
 
         // Tolerance
         public const string ToleranceUpperString = "plus";

@@ -275,7 +275,7 @@ namespace MSAmanda.CommandLine
                 {
                     id = "UNIMOD",
                     fullName = "UNIMOD",
-                    uri = "https://raw.githubusercontent.com/HUPO-PSI/psi-ms-CV/master/psi-ms.obo"
+                    uri = "http://www.unimod.org/obo/unimod.obo"
                 },
                 new cvType()
                 {
@@ -1004,8 +1004,8 @@ namespace MSAmanda.CommandLine
                     CVParamType cv = new CVParamType {cvRef = "PSI-MS"};
                     if (mod.ProteinTerminus)
                     {
-                        cv.accession = "MS:1001190";
-                        cv.name = _psiDictionary["MS:1001190"];
+                        cv.accession = "MS:1002058";
+                        cv.name = _psiDictionary["MS:1002058"];
                     }
                     else
                     {
@@ -1296,6 +1296,10 @@ namespace MSAmanda.CommandLine
         /// <returns></returns>
         private ModificationType CreateModificationType(Utils.Peptide pep, int i)
         {
+            // A title without a Unimod entry gets the PSI-MS unknown-modification term, as in the
+            // search modifications.
+            string accession = _unimodDictionary.FindKeyByValue(pep.Modifications[i].Title);
+            bool unknown = accession.Equals("not found");
             return new ModificationType
             {
                 locationSpecified = true,
@@ -1306,9 +1310,9 @@ namespace MSAmanda.CommandLine
                 {
                     new CVParamType
                     {
-                        accession = _unimodDictionary.FindKeyByValue(pep.Modifications[i].Title),
+                        accession = unknown ? "MS:1001460" : accession,
                         name = pep.Modifications[i].Title,
-                        cvRef = "UNIMOD"
+                        cvRef = unknown ? "PSI-MS" : "UNIMOD"
                     }
                 }
             };

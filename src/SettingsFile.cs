@@ -981,7 +981,7 @@ namespace MSAmanda.CommandLine
             _settings.MissedCleavages = missedCleavages;
 
             // The prompt only runs when the file otherwise parsed. It asks the user on the console
-            // and blocks until an answer comes; the default is "0".
+            // and blocks until an answer comes or the input ends; the default is "0".
             if (result && _settings.MissedCleavages == -1 && !Int32.TryParse(CheckForMissedParameters("missed cleavages", "0"), out missedCleavages))
             {
                 _helper.WriteMessage("Cannot parse new parameter value");
@@ -1136,7 +1136,7 @@ namespace MSAmanda.CommandLine
         /// <summary>
         /// Asks on the console whether to use the default value and returns it on "y". On "n" it
         /// returns whatever line is typed next, unchecked. Only the exact lowercase answers "y" and
-        /// "n" are accepted.
+        /// "n" are accepted. When the input ends first, it returns null.
         /// </summary>
         private static string CheckForMissedParameters(string parameterName, string value)
         {
@@ -1144,7 +1144,7 @@ namespace MSAmanda.CommandLine
             _helper.WriteMessage("Using default value '" + value + "': y/n: ", true);
 
             string answer = Console.ReadLine();
-            while (answer != "y" && answer != "n")
+            while (answer != null && answer != "y" && answer != "n")
             {
                 _helper.WriteMessage("Sorry, cannot parse your answer.", true);
                 _helper.WriteMessage("Using default value '" + value + "': y/n: ", true);
@@ -1322,7 +1322,7 @@ namespace MSAmanda.CommandLine
 
             _helper.WriteMessage("", false);
 
-            var writer = new StreamWriter(searchSettingsOutputFileName);
+            using var writer = new StreamWriter(searchSettingsOutputFileName);
             writer.Write(labelsSettingsOutFile.Substring(0, index));
             outputFile.Append(labelsSettingsOutFile.Substring(0, index));
             var tempStrBuilder = new StringBuilder();

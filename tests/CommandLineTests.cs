@@ -52,6 +52,7 @@ namespace MSAmandaCommandLine.Tests
             ws.Run("data/example.mgf", "data/example.fasta", "data/settings.xml", "1", "old.csv");
             var flagRows = ws.Csv("out/result.csv");
             Assert.Equal(4, flagRows.Count);
+            Assert.True(File.Exists(ws.PathOf("out/result_settings.xml")));
             Assert.Equal(flagRows.Select(r => string.Join("\t", r)), ws.Csv("old.csv").Select(r => string.Join("\t", r)));
         }
     }

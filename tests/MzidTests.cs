@@ -76,6 +76,16 @@ namespace MSAmandaCommandLine.Tests
         }
 
         [Fact]
+        public void ModificationWithoutUnimodEntryGetsTheUnknownModificationTerm()
+        {
+            using var ws = new Workspace();
+            ws.Settings(("<modification>Oxidation(M)</modification>", "<modification delta_mass=\"15.994915\">MyOxidation(M)</modification>"));
+            ws.Run("-s", "data/example.mgf", "-d", "data/example.fasta", "-e", "data/settings.xml", "-f", "2");
+            var modification = Unzip(ws.PathOf("data/example_output.mzid.gz")).Descendants(Mzid + "Modification").First(m => (string)m.Attribute("residues") == "M").Element(Mzid + "cvParam");
+            Assert.Equal(("MS:1001460", "PSI-MS"), ((string)modification.Attribute("accession"), (string)modification.Attribute("cvRef")));
+        }
+
+        [Fact]
         public void SpectrumFolderGivesOneMzIdentMLPerFile()
         {
             using var ws = new Workspace();

@@ -33,6 +33,7 @@ namespace MSAmandaCommandLine.Tests
         [InlineData("<minimumpeplength>6</minimumpeplength>", "<minimumpeplength>50</minimumpeplength>", "Cannot parse minimum peptide length parameter value")]
         [InlineData("<max_rank>5</max_rank>", "<max_rank>0</max_rank>", "must be at least 1")]
         [InlineData("data/modifications.xml", "data/none.xml", "Cannot find data/none.xml!")]
+        [InlineData("<missed_cleavages>1</missed_cleavages>", "", "Cannot parse new parameter value")]
         public void BadSettingsAreRefused(string oldText, string newText, string message)
         {
             using var ws = new Workspace();

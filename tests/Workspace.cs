@@ -70,9 +70,13 @@ namespace MSAmandaCommandLine.Tests
             process.StandardInput.Write(input);
             process.StandardInput.Close();
             var error = process.StandardError.ReadToEndAsync();
-            var output = process.StandardOutput.ReadToEnd();
-            process.WaitForExit();
-            return output + error.Result;
+            var output = process.StandardOutput.ReadToEndAsync();
+            if (!process.WaitForExit(TimeSpan.FromSeconds(30)))
+            {
+                process.Kill(true);
+                Assert.Fail("The program did not end.");
+            }
+            return output.Result + error.Result;
         }
 
         public string Log() => string.Concat(Directory.GetFiles(PathOf(".MSAmanda2.0/Logs"), "MSAmanda_*.log").Select(File.ReadAllText));
