@@ -97,12 +97,12 @@ namespace MSAmanda.CommandLine
                 DBSequenceType dbSequence = new DBSequenceType
                 {
                     accession = pair.Value.Identifier,
-                    id = "DBSeq_" + pair.Value.Identifier,
+                    id = MSConstants.DbSeqPrefix + pair.Value.Identifier,
                     searchDatabase_ref = _dbDictionary[isDecoy],
                     Seq = pair.Value.Sequence,
                     cvParam = new List<CVParamType>
                     {
-                        new CVParamType{ accession = "MS:1001088", name = "protein description", cvRef = "PSI-MS"}
+                        new CVParamType{ accession = MSConstants.ProteinDescAccession, name = MSConstants.ProteinDescName, cvRef = MSConstants.PsiMsId}
                     }
                 };
                 // _dbSeq grows over both the target and the decoy calls. Each save rewrites
@@ -129,24 +129,24 @@ namespace MSAmanda.CommandLine
             {
                 new SpectraDataType()
                 {
-                    id = "SD_1",
+                    id = MSConstants.SpectraPrefix,
                     location = new Uri(filename).ToString(),
                     SpectrumIDFormat = new SpectrumIDFormatType()
                     {
                         cvParam = new CVParamType()
                         {
-                            accession = "MS:1000774",
-                            name = "multiple peak list nativeID format",
-                            cvRef = "PSI-MS"
+                            accession = MSConstants.SpectraAccession,
+                            name = MSConstants.SpectraName,
+                            cvRef = MSConstants.PsiMsId
                         }
                     },
                     FileFormat = new FileFormatType()
                     {
                         cvParam = new CVParamType()
                         {
-                            cvRef = "PSI-MS",
-                            accession = "MS:1001062",
-                            name = "Mascot MGF format"
+                            cvRef = MSConstants.PsiMsId,
+                            accession = MSConstants.SpectraFileAccession,
+                            name = MSConstants.SpectraFilename
                         }
                     }
                 }
@@ -176,7 +176,7 @@ namespace MSAmanda.CommandLine
             }
 
             //Save Peptide Information seperately
-            string pepSaveName = "pepS" + _pepFileCounter + ".xml";
+            string pepSaveName = MSConstants.FilepathPeptides + _pepFileCounter + MSConstants.FileEndingXml;
             string directoryName = Path.Combine(_pepFolder, pepSaveName);
             _peptides.SavePepCollection(directoryName);
 
@@ -190,7 +190,7 @@ namespace MSAmanda.CommandLine
             SpectrumIdentification spectrumIdentificationMatches = new SpectrumIdentification();
             // The counter is what keeps the file names distinct between calls, for example
             // "spec.xml0.xml" and "spec.xml1.xml".
-            string fileName = "spec.xml" + _specFileCounter + ".xml";
+            string fileName = MSConstants.FilepathSpec + _specFileCounter + MSConstants.FileEndingXml;
             string filePath = Path.Combine(_specFolder, fileName);
             spectrumIdentificationMatches.SpectrumIdentificationResult.AddRange(_spectrumIdentification);
             spectrumIdentificationMatches.SaveSpecCollection(filePath);
@@ -258,30 +258,30 @@ namespace MSAmanda.CommandLine
         /// </summary>
         private void WriteHeader()
         {
-            _mzMl.id = "";
+            _mzMl.id = MSConstants.MzMlId;
             _mzMl.creationDate = DateTime.UtcNow;
-            _mzMl.version = "1.2.0";
+            _mzMl.version = MSConstants.MzMlVersion;
             _mzMl.creationDateSpecified = true;
             List<cvType> cvList = new List<cvType>()
             {
                 new cvType()
                 {
-                    id = "PSI-MS",
-                    fullName = "Proteomics Standards Initiative Mass Spectrometry Vocabularies",
-                    uri = "https://raw.githubusercontent.com/HUPO-PSI/psi-ms-CV/master/psi-ms.obo",
-                    version = "4.0.16"
+                    id = MSConstants.PsiMsId,
+                    fullName = MSConstants.PsiMsFullname,
+                    uri = MSConstants.PsiMsUri,
+                    version = MSConstants.PsiMsVersion
                 },
                 new cvType()
                 {
-                    id = "UNIMOD",
+                    id = MSConstants.UnimodId,
                     fullName = "UNIMOD",
-                    uri = "http://www.unimod.org/obo/unimod.obo"
+                    uri = MSConstants.UnimodUri
                 },
                 new cvType()
                 {
-                    id = "UO",
-                    fullName = "UNIT-ONTOLOGY",
-                    uri = "http://obo.cvs.sourceforge.net/viewvc/obo/obo/ontology/phenotype/unit.obo"
+                    id = MSConstants.UoId,
+                    fullName = MSConstants.UoFullName,
+                    uri = MSConstants.UoUri
                 }
             };
             _mzMl.cvList = cvList;
@@ -290,10 +290,10 @@ namespace MSAmanda.CommandLine
             {
                 new AnalysisSoftwareType()
                 {
-                    id = "MSAmanda",
+                    id = MSConstants.AnalysisSwId,
                     uri = "http://ms.example/?goto=msamanda",
                     version = Assembly.GetExecutingAssembly().GetName().Version.ToString(),
-                    SoftwareName = new ParamType {Item = new CVParamType {name = "Amanda", accession = "MS:1002336", cvRef = "PSI-MS"}}
+                    SoftwareName = new ParamType {Item = new CVParamType {name = MSConstants.SoftwareName, accession = MSConstants.SoftwareAccession, cvRef = MSConstants.PsiMsId}}
                 }
             };
             _mzMl.AnalysisSoftwareList = analysisSoftwareList;
@@ -326,9 +326,9 @@ namespace MSAmanda.CommandLine
         /// </summary>
         private void CreateTempFiles()
         {
-            _dbSequenceFilepath = Path.Combine(_fileDirectory, "dbSeq.xml");
-            _pepFolder = Path.Combine(_fileDirectory, "Pep");
-            _specFolder = Path.Combine(_fileDirectory, "Spec");
+            _dbSequenceFilepath = Path.Combine(_fileDirectory, MSConstants.FilenameDbSequences);
+            _pepFolder = Path.Combine(_fileDirectory, MSConstants.FolderpathPeptides);
+            _specFolder = Path.Combine(_fileDirectory, MSConstants.FolderpathSpec);
 
             // Files left behind by an earlier run in the same directory are removed, so they
             // cannot be merged into this output.
@@ -343,8 +343,8 @@ namespace MSAmanda.CommandLine
         /// </summary>
         private void CreateResultsFiles()
         {
-            _pepFolder = Path.Combine(_fileDirectory, "Pep");
-            _specFolder = Path.Combine(_fileDirectory, "Spec");
+            _pepFolder = Path.Combine(_fileDirectory, MSConstants.FolderpathPeptides);
+            _specFolder = Path.Combine(_fileDirectory, MSConstants.FolderpathSpec);
 
             DeleteSpecResults();
 
@@ -636,7 +636,7 @@ namespace MSAmanda.CommandLine
         private void WriteSpecList(XmlWriter xw, SpectrumIdentification specList)
         {
             xw.WriteStartElement("SpectrumIdentificationList");
-            xw.WriteAttributeString("id","SIL_1");
+            xw.WriteAttributeString("id",MSConstants.SpectrumIdentificationListRef);
             foreach (SpectrumIdentificationResultType result in specList.SpectrumIdentificationResult)
             {
                 WriteSpecResultItem(xw, result);
@@ -656,7 +656,7 @@ namespace MSAmanda.CommandLine
 
             // spectrumID keeps only the raw spectrum ID, and the "index=" prefix is added here at
             // write time. For example, 42 is written as "index=42".
-            xw.WriteAttributeString("spectrumID", "index=" + specResult.spectrumID);
+            xw.WriteAttributeString("spectrumID", MSConstants.SpectrumIndex + specResult.spectrumID);
             xw.WriteAttributeString("spectraData_ref", specResult.spectraData_ref);
             xw.WriteAttributeString("name", specResult.name);
 
@@ -669,7 +669,7 @@ namespace MSAmanda.CommandLine
             {
                 // Only the retention time parameter carries unit attributes. For any other
                 // parameter, writing its null unit fields would add empty unit attributes.
-                if (cv.name.Equals("retention time"))
+                if (cv.name.Equals(MSConstants.RtName))
                 {
                     WriteCvParam(xw, cv, true);
                 }
@@ -753,7 +753,7 @@ namespace MSAmanda.CommandLine
         {
             // Search database IDs count up from 1 in the order databases are added, for example
             // "SearchDB_1" for the first and "SearchDB_2" for the decoy.
-            string nodeId = "SearchDB_" + (_inputs.SearchDatabase.Count + 1);
+            string nodeId = MSConstants.SearchDBPrefix + (_inputs.SearchDatabase.Count + 1);
             string filename = Path.GetFullPath(dbFile);
             _inputs.SearchDatabase.Add(new SearchDatabaseType
             {
@@ -764,9 +764,9 @@ namespace MSAmanda.CommandLine
                 {
                     cvParam = new CVParamType
                     {
-                        cvRef = "PSI-MS",
-                        accession = "MS:1001348",
-                        name = "FASTA format"
+                        cvRef = MSConstants.PsiMsId,
+                        accession = MSConstants.FastaFileAccession,
+                        name = MSConstants.FastaFilename
                     }
                 }
             });
@@ -777,9 +777,9 @@ namespace MSAmanda.CommandLine
                 {
                     new CVParamType()
                     {
-                        accession = "MS:1001195",
-                        name = "decoy DB type reverse",
-                        cvRef = "PSI-MS"
+                        accession = MSConstants.DecoyDbAccession,
+                        name = MSConstants.DecoyName,
+                        cvRef = MSConstants.PsiMsId
                     }
                 };
             }
@@ -789,9 +789,9 @@ namespace MSAmanda.CommandLine
                 {
                     new CVParamType()
                     {
-                        accession = "MS:1001073", 
-                        name = _psiDictionary["MS:1001073"], 
-                        cvRef = "PSI-MS"
+                        accession = MSConstants.SearchDBAccession, 
+                        name = _psiDictionary[MSConstants.SearchDBAccession], 
+                        cvRef = MSConstants.PsiMsId
                     }
                 };
             }
@@ -817,9 +817,9 @@ namespace MSAmanda.CommandLine
                 {
                     SpectrumIdentificationType specIdType = new SpectrumIdentificationType()
                     {
-                        id = "SI_" + counterId,
-                        spectrumIdentificationProtocol_ref = "SIP",
-                        spectrumIdentificationList_ref = "SIL_1",
+                        id = MSConstants.SpectrumIdentificationIdPrefix + counterId,
+                        spectrumIdentificationProtocol_ref = MSConstants.SpecIdentProtocol,
+                        spectrumIdentificationList_ref = MSConstants.SpectrumIdentificationListRef,
                         InputSpectra = new List<InputSpectraType>()
                         {
                             new InputSpectraType() {spectraData_ref = spDataType.id}
@@ -844,22 +844,22 @@ namespace MSAmanda.CommandLine
             SpectrumIdentificationProtocolType specProType = new SpectrumIdentificationProtocolType
             {
                 Threshold = new ParamListType(),
-                id = "SIP",
-                analysisSoftware_ref = "MSAmanda",
+                id = MSConstants.SpecIdentProtocol,
+                analysisSoftware_ref = MSConstants.AnalysisSwId,
                 SearchType = new ParamType
                 {
                     Item = new CVParamType
                     {
-                        accession = "MS:1001083",
-                        name = "ms-ms search",
-                        cvRef = "PSI-MS"
+                        accession = MSConstants.MsMsSearchAccession,
+                        name = MSConstants.MsMsSearchName,
+                        cvRef = MSConstants.PsiMsId
                     }
                 }
             };
 
             specProType.AdditionalSearchParams = AddUserParamsToAdditionalSearchParams();
 
-            CVParamType cv = new CVParamType {name = "no threshold", accession = "MS:1001494", cvRef = "PSI-MS"};
+            CVParamType cv = new CVParamType {name = MSConstants.NoThresholdName, accession = MSConstants.NoThresholdAccession, cvRef = MSConstants.PsiMsId};
             specProType.Threshold.Items = new List<AbstractParamType> {cv};
 
             // The protocol is added to the collection before its remaining properties are filled
@@ -914,7 +914,7 @@ namespace MSAmanda.CommandLine
             enz.EnzymeName = new ParamListType {Items = new List<AbstractParamType>()};
             enz.EnzymeName.Items.Add(new CVParamType
             {
-                cvRef = "PSI-MS", 
+                cvRef = MSConstants.PsiMsId, 
                 name = Settings.MyEnzyme.Name, 
                 accession = _psiDictionary.FindKeyByValue(Settings.MyEnzyme.Name)
             });
@@ -949,15 +949,15 @@ namespace MSAmanda.CommandLine
 
                 // If the title has no Unimod entry, the generic PSI-MS unknown-modification term
                 // is used, with the title as its name.
-                if (accession.Equals("not found"))
+                if (accession.Equals(MSConstants.AccNotFound))
                 {
                     psmTmp.cvParam = new List<CVParamType>()
                     {
                         new CVParamType()
                         {
-                            accession = "MS:1001460",
+                            accession = MSConstants.AccUnknownModif,
                             name = mod.Title,
-                            cvRef = "PSI-MS"
+                            cvRef = MSConstants.PsiMsId
                         }
                     };
                 }
@@ -969,7 +969,7 @@ namespace MSAmanda.CommandLine
                         {
                             accession = accession,
                             name = mod.Title,
-                            cvRef = "UNIMOD"
+                            cvRef = MSConstants.UnimodId
                         }
                     };
                 }
@@ -985,32 +985,32 @@ namespace MSAmanda.CommandLine
                 psmTmp.SpecificityRules = new List<CVParamType>();
                 if (mod.NTerminal)
                 {
-                    CVParamType cv = new CVParamType {cvRef = "PSI-MS"};
+                    CVParamType cv = new CVParamType {cvRef = MSConstants.PsiMsId};
                     if (mod.ProteinTerminus)
                     {
-                        cv.accession = "MS:1002057";
-                        cv.name = _psiDictionary["MS:1002057"];  
+                        cv.accession = MSConstants.AccProtNterm;
+                        cv.name = _psiDictionary[MSConstants.AccProtNterm];  
                     }
                     else
                     {
-                        cv.accession = "MS:1001189";
-                        cv.name = _psiDictionary["MS:1001189"];
+                        cv.accession = MSConstants.AccNterm;
+                        cv.name = _psiDictionary[MSConstants.AccNterm];
                     }
                     psmTmp.SpecificityRules.Add(cv);
                 }
 
                 if (mod.CTerminal)
                 {
-                    CVParamType cv = new CVParamType {cvRef = "PSI-MS"};
+                    CVParamType cv = new CVParamType {cvRef = MSConstants.PsiMsId};
                     if (mod.ProteinTerminus)
                     {
-                        cv.accession = "MS:1002058";
-                        cv.name = _psiDictionary["MS:1002058"];
+                        cv.accession = MSConstants.AccProtCterm;
+                        cv.name = _psiDictionary[MSConstants.AccProtCterm];
                     }
                     else
                     {
-                        cv.accession = "MS:1001190";
-                        cv.name = _psiDictionary["MS:1001190"];
+                        cv.accession = MSConstants.AccCterm;
+                        cv.name = _psiDictionary[MSConstants.AccCterm];
                     }
                     
                     psmTmp.SpecificityRules.Add(cv);
@@ -1031,12 +1031,12 @@ namespace MSAmanda.CommandLine
         {
             List<CVParamType> cvList = new List<CVParamType>();
 
-            CVParamType tolCv = GetToleranceBorder(tol, "plus");
-            tolCv.accession = "MS:1001412";
+            CVParamType tolCv = GetToleranceBorder(tol, MSConstants.ToleranceUpperString);
+            tolCv.accession = MSConstants.ToleranceUpperAcc;
             cvList.Add(tolCv);
 
-            CVParamType tolCvMinus = GetToleranceBorder(tol, "minus");
-            tolCvMinus.accession = "MS:1001413";
+            CVParamType tolCvMinus = GetToleranceBorder(tol, MSConstants.ToleranceLowerString);
+            tolCvMinus.accession = MSConstants.ToleranceLowerAcc;
             cvList.Add(tolCvMinus);
             return cvList;
         }
@@ -1049,26 +1049,26 @@ namespace MSAmanda.CommandLine
         /// <returns></returns>
         private CVParamType GetToleranceBorder(Tolerance tol, string forName)
         {
-            CVParamType cv = new CVParamType {cvRef = "PSI-MS", unitCvRef = "UO"};
+            CVParamType cv = new CVParamType {cvRef = MSConstants.PsiMsId, unitCvRef = MSConstants.UoId};
 
             // Any unit other than Dalton or Millimass is written as ppm.
             switch (tol.Unit)
             {
                 case MassUnit.DA:
-                    cv.unitName = "dalton";
-                    cv.unitAccession = "UO:0000221";
+                    cv.unitName = MSConstants.UnitNameDa;
+                    cv.unitAccession = MSConstants.AccDa;
                     break;
                 case MassUnit.MMU:
-                    cv.unitName = "milli";
-                    cv.unitAccession = "UO:0010009";
+                    cv.unitName = MSConstants.UnitNameMmu;
+                    cv.unitAccession = MSConstants.AccMmu;
                     break;
                 default:
-                    cv.unitName = "parts per million";
-                    cv.unitAccession = "UO:0000169";
+                    cv.unitName = MSConstants.UnitNamePpm;
+                    cv.unitAccession = MSConstants.AccPpm;
                     break;
             }
 
-            cv.name = "search tolerance " + forName + " value";
+            cv.name = MSConstants.ToleranceValueStringP1 + forName + MSConstants.ToleranceValueStringP2;
             cv.value = tol.Value.ToString(CultureInfo.InvariantCulture);
 
             return cv;
@@ -1146,14 +1146,14 @@ namespace MSAmanda.CommandLine
         {
             PeptideEvidenceType pepE = new PeptideEvidenceType
             {
-                dBSequence_ref = "DBSeq_" + mappingIdentifier[x],
+                dBSequence_ref = MSConstants.DbSeqPrefix + mappingIdentifier[x],
                 peptide_ref = p.id,
                 isDecoy = isDecoy
             };
             // The evidence ID is the peptide ID followed by the protein identifier. This makes the
             // same peptide on the same protein give the same ID across spectra, so it is written
             // only once.
-            pepE.id = pepE.peptide_ref + "_" + mappingIdentifier[x];
+            pepE.id = pepE.peptide_ref + MSConstants.MsSeparator + mappingIdentifier[x];
             return pepE;
         }
 
@@ -1173,8 +1173,8 @@ namespace MSAmanda.CommandLine
 
             // Decoy results get the "SIRD_" prefix so their IDs stay separate from target results
             // for the same spectrum.
-            specResult.id = isDecoy ? "SIRD_" + specResult.spectrumID : "SIR_" + specResult.spectrumID;
-            specResult.spectraData_ref = "SD_1";
+            specResult.id = isDecoy ? MSConstants.SpecIdentDecoyResultPrefix + specResult.spectrumID : MSConstants.SpecIdentResultPrefix + specResult.spectrumID;
+            specResult.spectraData_ref = MSConstants.SpectraPrefix;
             specResult.name = spec.ScanNumber.ToString();
             specResult.SpectrumIdentificationItem = new List<SpectrumIdentificationItemType>();
 
@@ -1182,20 +1182,20 @@ namespace MSAmanda.CommandLine
             {
                 new CVParamType
                 {
-                    cvRef = "PSI-MS",
-                    accession = "MS:1000796",
-                    name = "spectrum title",
+                    cvRef = MSConstants.PsiMsId,
+                    accession = MSConstants.SpecTitleAccession,
+                    name = MSConstants.SpecTitleName,
                     value = specTitleMap[spec.SpectrumId]
                 },
                 new CVParamType
                 {
-                    cvRef = "PSI-MS",
-                    accession = "MS:1000894",
-                    name = "retention time",
+                    cvRef = MSConstants.PsiMsId,
+                    accession = MSConstants.RtAccession,
+                    name = MSConstants.RtName,
                     value = spec.RT.ToString(CultureInfo.InvariantCulture),
-                    unitCvRef = "UO",
-                    unitAccession = "UO:0000010",
-                    unitName = "second"
+                    unitCvRef = MSConstants.UoId,
+                    unitAccession = MSConstants.RtUnitAccession,
+                    unitName = MSConstants.RtUnitName
                 },
             };
 
@@ -1213,7 +1213,7 @@ namespace MSAmanda.CommandLine
         {
             return new SpectrumIdentificationItemType
             {
-                id = "SII_0_" + _countSpecItems,
+                id = MSConstants.SpecItemIdPrefix + _countSpecItems,
                 peptide_ref = p.id,
                 chargeState = pep.Precursor.Charge,
                 experimentalMassToCharge = pep.Precursor.MOverZ,
@@ -1226,12 +1226,12 @@ namespace MSAmanda.CommandLine
                 {
                     new CVParamType()
                     {
-                        accession = "MS:1002319", name = "Amanda:AmandaScore", cvRef = "PSI-MS",
+                        accession = MSConstants.AmandaScoreAccession, name = MSConstants.AmandaScoreName, cvRef = MSConstants.PsiMsId,
                         value = (-10 * Math.Log10(score)).ToString(CultureInfo.InvariantCulture)
                     },
                     new CVParamType()
                     {
-                        accession = "MS:1001121", name = "number of matched peaks", cvRef = "PSI-MS",
+                        accession = MSConstants.MatchedPeaksAccession, name = MSConstants.MatchedPeaksName, cvRef = MSConstants.PsiMsId,
                         value = pep.Peptide.MatchedIons.ToString()
                     }
                 }
@@ -1254,7 +1254,7 @@ namespace MSAmanda.CommandLine
             // example, "PEPK" with a modification at position 2 gives "PEPK_0010". Two peptides
             // with the same sequence and the same modified positions but different modifications
             // end up with the same ID.
-            string pepId = peptideType.PeptideSequence + "_";
+            string pepId = peptideType.PeptideSequence + MSConstants.MsSeparator;
             for (int i = 0; i < pep.Modifications.Length; i++)
             {
                 if (pep.Modifications[i] == null)
@@ -1299,7 +1299,7 @@ namespace MSAmanda.CommandLine
             // A title without a Unimod entry gets the PSI-MS unknown-modification term, as in the
             // search modifications.
             string accession = _unimodDictionary.FindKeyByValue(pep.Modifications[i].Title);
-            bool unknown = accession.Equals("not found");
+            bool unknown = accession.Equals(MSConstants.AccNotFound);
             return new ModificationType
             {
                 locationSpecified = true,
@@ -1310,9 +1310,9 @@ namespace MSAmanda.CommandLine
                 {
                     new CVParamType
                     {
-                        accession = unknown ? "MS:1001460" : accession,
+                        accession = unknown ? MSConstants.AccUnknownModif : accession,
                         name = pep.Modifications[i].Title,
-                        cvRef = unknown ? "PSI-MS" : "UNIMOD"
+                        cvRef = unknown ? MSConstants.PsiMsId : MSConstants.UnimodId
                     }
                 }
             };
