@@ -136,7 +136,7 @@ namespace MSAmanda.CommandLine
                             _fileOrFoldername = args[i + 1];
                             // A trailing '/' is stripped so Path.GetFileName and GetDirectoryName
                             // treat folders like files; without it the name would come out empty.
-                            _fileOrFoldername = _fileOrFoldername.TrimEnd('/');
+                            _fileOrFoldername = _fileOrFoldername.TrimEnd(MSConstants.LinuxSeparator);
                             i += 1;
                         }
                         break;
@@ -144,7 +144,7 @@ namespace MSAmanda.CommandLine
                         if (CheckValue(args, i + 1, args[i]))
                         {
                             _dbFilename = args[i + 1];
-                            _dbFilename = _dbFilename.TrimEnd('/');
+                            _dbFilename = _dbFilename.TrimEnd(MSConstants.LinuxSeparator);
                             i += 1;
                         }
                         break;
@@ -235,9 +235,9 @@ namespace MSAmanda.CommandLine
         private static void ParseOldCall(string[] args)
         {
             _fileOrFoldername = args[0];
-            _fileOrFoldername = _fileOrFoldername.TrimEnd('/');
+            _fileOrFoldername = _fileOrFoldername.TrimEnd(MSConstants.LinuxSeparator);
             _dbFilename = args[1];
-            _dbFilename = _dbFilename.TrimEnd('/');
+            _dbFilename = _dbFilename.TrimEnd(MSConstants.LinuxSeparator);
             _settingsFilename = args[2];
 
             if (args.Length == 3)
@@ -296,7 +296,7 @@ namespace MSAmanda.CommandLine
                     var folder = Path.GetDirectoryName(_fileOrFoldername);
                     if (string.IsNullOrWhiteSpace(folder))
                     {
-                        folder = ".";
+                        folder = MSConstants.ActiveFolder;
                     }
 
                     _outputParameters.Folderpath = folder;
@@ -310,7 +310,7 @@ namespace MSAmanda.CommandLine
                 var folder = Path.GetDirectoryName(_outputParameters.OutputFilename);
                 if (string.IsNullOrWhiteSpace(folder))
                 {
-                    folder = ".";
+                    folder = MSConstants.ActiveFolder;
                     // A bare filename is prefixed with "." so later GetDirectoryName calls return
                     // a usable folder.
                     _outputParameters.OutputFilename = Path.Combine(folder, _outputParameters.OutputFilename);
@@ -357,14 +357,14 @@ namespace MSAmanda.CommandLine
 
         private static void GetFilepaths(string outputFilename)
         {
-            outputFilename = outputFilename.TrimEnd('/');
+            outputFilename = outputFilename.TrimEnd(MSConstants.LinuxSeparator);
             _outputParameters.OutputFilename = outputFilename;
             if (_outputParameters.IsFolder)
             {
                 var folder = Path.GetDirectoryName(outputFilename);
                 if (string.IsNullOrWhiteSpace(folder))
                 {
-                    folder = ".";
+                    folder = MSConstants.ActiveFolder;
                 }
 
                 var filenameWithoutExtension = Path.GetFileNameWithoutExtension(outputFilename);
@@ -377,7 +377,7 @@ namespace MSAmanda.CommandLine
                 var folder = Path.GetDirectoryName(_outputParameters.OutputFilename);
                 if (string.IsNullOrWhiteSpace(folder))
                 {
-                    folder = ".";
+                    folder = MSConstants.ActiveFolder;
                 }
 
                 _outputParameters.Folderpath = folder;
@@ -413,7 +413,7 @@ namespace MSAmanda.CommandLine
             {
                 // The extension match ignores case; subfolders are not searched.
                 _outputParameters.SpectraFiles.AddRange(Directory.EnumerateFiles(fileOrFolderName).Where(t =>
-                    t.EndsWith(".mgf", true, System.Globalization.CultureInfo.InvariantCulture) || t.EndsWith(".mzml", true, System.Globalization.CultureInfo.InvariantCulture)));
+                    t.EndsWith(MSConstants.SpectraEndingMgf, true, System.Globalization.CultureInfo.InvariantCulture) || t.EndsWith(MSConstants.SpectraEndingMzml, true, System.Globalization.CultureInfo.InvariantCulture)));
                 if (_outputParameters.SpectraFiles.Count == 0)
                 {
                     Helper.WriteMessage("No .mgf or .mzml files found in folder '" + fileOrFolderName + "'", true);
@@ -423,8 +423,8 @@ namespace MSAmanda.CommandLine
             else
             {
 #pragma warning disable S3220 // Method calls should not resolve ambiguously to overloads with "params" (overrides some other method parameter that is not a "params" arguments)
-                if (!Path.GetExtension(fileOrFolderName).EndsWith(".mgf", true, System.Globalization.CultureInfo.InvariantCulture) &&
-                    !Path.GetExtension(fileOrFolderName).EndsWith(".mzml", true, System.Globalization.CultureInfo.InvariantCulture))
+                if (!Path.GetExtension(fileOrFolderName).EndsWith(MSConstants.SpectraEndingMgf, true, System.Globalization.CultureInfo.InvariantCulture) &&
+                    !Path.GetExtension(fileOrFolderName).EndsWith(MSConstants.SpectraEndingMzml, true, System.Globalization.CultureInfo.InvariantCulture))
 #pragma warning restore S3220 // Method calls should not resolve ambiguously to overloads with "params" (overrides some other method parameter that is not a "params" arguments)
                 {
                     Helper.WriteMessage("Cannot parse spectrum file: '" + fileOrFolderName + "'. Only .mgf or .mzml files are accepted!", true);
@@ -458,7 +458,7 @@ namespace MSAmanda.CommandLine
             }
 
 #pragma warning disable S3220 // Method calls should not resolve ambiguously to overloads with "params" (overrides some other method parameter that is not a "params" arguments)
-            if (!Path.GetExtension(dbFileName).EndsWith(".fasta", true, System.Globalization.CultureInfo.InvariantCulture))
+            if (!Path.GetExtension(dbFileName).EndsWith(MSConstants.FastaEnding, true, System.Globalization.CultureInfo.InvariantCulture))
 #pragma warning restore S3220 // Method calls should not resolve ambiguously to overloads with "params" (overrides some other method parameter that is not a "params" arguments)
             {
                 Helper.WriteMessage("Cannot parse database file: " + dbFileName + ". Only .fasta files are accepted!", true);
@@ -489,8 +489,8 @@ namespace MSAmanda.CommandLine
         {
             // Earlier combined outputs are excluded by name so that a rerun does not merge them
             // into the new file.
-            var fastaFiles = Directory.EnumerateFiles(dbFoldername).Where(t => t.EndsWith(".fasta", true, System.Globalization.CultureInfo.InvariantCulture)
-                                                                               && !t.Contains("MSAmanda_combined_")).ToList();
+            var fastaFiles = Directory.EnumerateFiles(dbFoldername).Where(t => t.EndsWith(MSConstants.FastaEnding, true, System.Globalization.CultureInfo.InvariantCulture)
+                                                                               && !t.Contains(MSConstants.FastaCombinedPrefix)).ToList();
             if (!fastaFiles.Any())
             {
                 Helper.WriteMessage("No .fasta files found in folder " + dbFoldername, true);
@@ -502,7 +502,7 @@ namespace MSAmanda.CommandLine
             // adding or removing a fasta file changes the name and forces a new merge; otherwise
             // the existing combined file is reused.
             var hashValue = GetSequenceHashCode(fastaFiles.Select(x => new FileInfo(x)));
-            var dbFilename = "MSAmanda_combined_" + Path.GetFileName(dbFoldername) + hashValue + ".fasta";
+            var dbFilename = MSConstants.FastaCombinedPrefix + Path.GetFileName(dbFoldername) + hashValue + MSConstants.FastaEnding;
 #pragma warning disable S3220 // Method calls should not resolve ambiguously to overloads with "params" (overrides some other method parameter that is not a "params" arguments)
             _outputParameters.DBFile = Path.Combine(dbFoldername, dbFilename);
 #pragma warning restore S3220 // Method calls should not resolve ambiguously to overloads with "params" (overrides some other method parameter that is not a "params" arguments)
@@ -581,7 +581,7 @@ namespace MSAmanda.CommandLine
             }
 
             // The extension check ignores case, so .XML is accepted as well.
-            if (!".xml".Equals(Path.GetExtension(settingsFileName).ToLower()))
+            if (!MSConstants.FileEndingXml.Equals(Path.GetExtension(settingsFileName).ToLower()))
             {
                 Helper.WriteMessage("Cannot parse settings file: " + settingsFileName + ". Only .xml files are accepted!", true);
                 return false;
