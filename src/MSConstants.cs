@@ -34,9 +34,9 @@ namespace MSAmanda.CommandLine
         public const string FilepathPeptides = "pepS";
         public const string FilepathSpec = "spec.xml";
 
-        // MzML
-        public const string MzMlId = "";
-        public const string MzMlVersion = "1.2.0";
+        // MzIdentML
+        public const string MzIdentMlId = "";
+        public const string MzIdentMlVersion = "1.2.0";
 
         // PSI-MS CV
         public const string PsiMsId = "PSI-MS";

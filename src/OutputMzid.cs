@@ -15,7 +15,7 @@ namespace MSAmanda.CommandLine
 {
     class OutputMzid
     {
-        MzIdentMLType _mzMl;
+        MzIdentMLType _mzIdentMl;
         InputsType _inputs;
         AnalysisProtocolCollectionType _analysisProtocolCollection;
         AnalysisCollectionType _analysisCollection;
@@ -41,7 +41,7 @@ namespace MSAmanda.CommandLine
 
         public OutputMzid(string fileDirectory)
         {
-            InitMzMlFile();
+            InitMzIdentMlFile();
             _fileDirectory = fileDirectory;
 
             this.Settings = new Settings();
@@ -203,7 +203,7 @@ namespace MSAmanda.CommandLine
         /// </summary>
         /// <param name="filename"></param>
         /// <param name="noOfTotalSpectra"></param>
-        public void GenerateMzMl(string filename, int noOfTotalSpectra)
+        public void GenerateMzIdentMl(string filename, int noOfTotalSpectra)
         {
             // WriteHeader reads _inputs.SpectraData and SearchDatabase. CreateDbSequences and
             // CreateSpectraInputsNode therefore have to run before this.
@@ -216,7 +216,7 @@ namespace MSAmanda.CommandLine
             // The model is saved to a temporary file under the working directory with empty
             // sequence and analysis-data collections. CopyContent then produces the real document
             // next to the requested filename, and only the gzip copy is kept.
-            _mzMl.SaveXML(newName);
+            _mzIdentMl.SaveXML(newName);
 
             // The requested name loses one extension here, and CompressFile appends ".gz". For
             // example, "out/result.mzid.gz" becomes "out/result.mzid", and the final output is
@@ -244,24 +244,24 @@ namespace MSAmanda.CommandLine
         #region Private Methods
 
         /// <summary>
-        /// Initialize MzMlFile
+        /// Initialize MzIdentMlFile
         /// </summary>
-        private void InitMzMlFile()
+        private void InitMzIdentMlFile()
         {
-            _mzMl = new MzIdentMLType();
+            _mzIdentMl = new MzIdentMLType();
             _unimodDictionary = new Dictionary<string, string>();
             _psiDictionary = new Dictionary<string, string>();
         }
 
         /// <summary>
-        /// Write mzMl - Header
+        /// Write mzIdentML - Header
         /// </summary>
         private void WriteHeader()
         {
-            _mzMl.id = MSConstants.MzMlId;
-            _mzMl.creationDate = DateTime.UtcNow;
-            _mzMl.version = MSConstants.MzMlVersion;
-            _mzMl.creationDateSpecified = true;
+            _mzIdentMl.id = MSConstants.MzIdentMlId;
+            _mzIdentMl.creationDate = DateTime.UtcNow;
+            _mzIdentMl.version = MSConstants.MzIdentMlVersion;
+            _mzIdentMl.creationDateSpecified = true;
             List<cvType> cvList = new List<cvType>()
             {
                 new cvType()
@@ -284,7 +284,7 @@ namespace MSAmanda.CommandLine
                     uri = MSConstants.UoUri
                 }
             };
-            _mzMl.cvList = cvList;
+            _mzIdentMl.cvList = cvList;
 
             List<AnalysisSoftwareType> analysisSoftwareList = new List<AnalysisSoftwareType>()
             {
@@ -296,14 +296,14 @@ namespace MSAmanda.CommandLine
                     SoftwareName = new ParamType {Item = new CVParamType {name = MSConstants.SoftwareName, accession = MSConstants.SoftwareAccession, cvRef = MSConstants.PsiMsId}}
                 }
             };
-            _mzMl.AnalysisSoftwareList = analysisSoftwareList;
+            _mzIdentMl.AnalysisSoftwareList = analysisSoftwareList;
 
-            _mzMl.DataCollection = new DataCollectionType {Inputs = _inputs};
+            _mzIdentMl.DataCollection = new DataCollectionType {Inputs = _inputs};
 
             CreateAnalysisProtocolCollection();
-            _mzMl.AnalysisProtocolCollection = _analysisProtocolCollection;
+            _mzIdentMl.AnalysisProtocolCollection = _analysisProtocolCollection;
             CreateAnalysisCollection();
-            _mzMl.AnalysisCollection = _analysisCollection;
+            _mzIdentMl.AnalysisCollection = _analysisCollection;
         }
 
         /// <summary>
@@ -311,14 +311,14 @@ namespace MSAmanda.CommandLine
         /// </summary>
         private void InitCollections()
         {
-            _mzMl.SequenceCollection = new SequenceCollectionType
+            _mzIdentMl.SequenceCollection = new SequenceCollectionType
             {
                 Peptide = new List<PeptideType>(),
                 PeptideEvidence = new List<PeptideEvidenceType>(),
                 DBSequence = new List<DBSequenceType>()
             };
 
-            _mzMl.DataCollection.AnalysisData = new AnalysisDataType {SpectrumIdentificationList = new List<SpectrumIdentificationListType>()};
+            _mzIdentMl.DataCollection.AnalysisData = new AnalysisDataType {SpectrumIdentificationList = new List<SpectrumIdentificationListType>()};
         }
 
         /// <summary>

@@ -98,7 +98,7 @@ namespace MSAmanda.Search
                 }
 
                 csv?.Dispose();
-                _mzid?.GenerateMzMl(outputFile, totalSpectra);
+                _mzid?.GenerateMzIdentMl(outputFile, totalSpectra);
                 _helper.WriteMessage("Results written to " + outputFile);
             }
             _mzid?.Dispose();
