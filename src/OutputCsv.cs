@@ -97,14 +97,14 @@ namespace MSAmanda.CommandLine
         }
 
         /// <summary>
-        /// Flattens protein name -&gt; sequence -&gt; id sets into one ";"-joined list of mapped
+        /// Flattens database file -&gt; sequence -&gt; id sets into one ";"-joined list of mapped
         /// identifiers. For example, ids {3,7} mapped to "P1","P2" give "P1;P2". An id appearing
         /// under several keys is repeated. A missing id in mappingIdentifier throws.
         /// </summary>
-        private string GetProteinString(Dictionary<string, Dictionary<byte[], HashSet<int>>> proteinNames, Dictionary<int, string> mappingIdentifier)
+        private string GetProteinString(Dictionary<string, Dictionary<byte[], HashSet<int>>> proteinReferences, Dictionary<int, string> mappingIdentifier)
         {
-            return proteinNames.Keys.Select(key => new { key, kvp = proteinNames[key] }).SelectMany(b => b.kvp.Keys, (b, seq) => new { b, seq })
-                .SelectMany(b => b.b.kvp[b.seq], (b, x) => x).Aggregate("", (current, x) => current + (mappingIdentifier[x] + ";")).TrimEnd(';');
+            return proteinReferences.Keys.Select(dbFile => new { dbFile, sequences = proteinReferences[dbFile] }).SelectMany(entry => entry.sequences.Keys, (entry, sequence) => new { entry, sequence })
+                .SelectMany(pair => pair.entry.sequences[pair.sequence], (pair, proteinKey) => proteinKey).Aggregate("", (current, proteinKey) => current + (mappingIdentifier[proteinKey] + ";")).TrimEnd(';');
         }
 
         /// <summary>

@@ -563,11 +563,11 @@ namespace MSAmanda.CommandLine
             HashSet<string> evidenceList = new HashSet<string>();
 
             DirectoryInfo directory = new DirectoryInfo(_pepFolder);
-            FileInfo[] bytes = directory.GetFiles();
+            FileInfo[] files = directory.GetFiles();
 
-            foreach (FileInfo byt in bytes)
+            foreach (FileInfo file in files)
             {
-                PeptideCollection pCollection = PeptideCollection.LoadPepCollection(byt.FullName);
+                PeptideCollection pCollection = PeptideCollection.LoadPepCollection(file.FullName);
                 foreach (PeptideType pep in pCollection.PeptideTypes)
                 {
                     // The same peptide ID can turn up in more than one buffered file or spectrum.
@@ -582,7 +582,7 @@ namespace MSAmanda.CommandLine
 
             // Each file is loaded a second time so that every Peptide comes before any
             // PeptideEvidence. Only one file's collection is held in memory at a time.
-            foreach (FileInfo file in bytes)
+            foreach (FileInfo file in files)
             {
                 PeptideCollection pCollection = PeptideCollection.LoadPepCollection(file.FullName);
                 foreach (PeptideEvidenceType pepE in pCollection.PeptideEvidenceTypes)
@@ -730,15 +730,15 @@ namespace MSAmanda.CommandLine
         private void WriteSpecCollection(XmlWriter xw)
         {
             DirectoryInfo directory = new DirectoryInfo(_specFolder);
-            FileInfo[] bytes = directory.GetFiles();
+            FileInfo[] files = directory.GetFiles();
 
             SpectrumIdentification wholeSpecResultTypes = new SpectrumIdentification();
 
             // Results from every buffered spec file are merged into the single list "SIL_1". That
             // is the list every SpectrumIdentification in the analysis collection refers to.
-            foreach (FileInfo byf in bytes)
+            foreach (FileInfo file in files)
             {
-                SpectrumIdentification specListTmp = SpectrumIdentification.LoadSpecCollection(byf.FullName);
+                SpectrumIdentification specListTmp = SpectrumIdentification.LoadSpecCollection(file.FullName);
                 wholeSpecResultTypes.SpectrumIdentificationResult.AddRange(specListTmp.SpectrumIdentificationResult);
             }
             WriteSpecList(xw, wholeSpecResultTypes);
@@ -1100,16 +1100,16 @@ namespace MSAmanda.CommandLine
                     // repeated IDs when the document is produced.
                     _peptides.PeptideTypes.Add(peptideType);
 
-                    foreach (string protRef in pep.Peptide.ProteinReferences.Keys)
+                    foreach (string dbFile in pep.Peptide.ProteinReferences.Keys)
                     {
                         SpectrumIdentificationItemType item = CreateSpectrumIdentificationItemType(peptideType, pep, score);
-                        Dictionary<byte[], HashSet<int>> references = pep.Peptide.ProteinReferences[protRef];
+                        Dictionary<byte[], HashSet<int>> references = pep.Peptide.ProteinReferences[dbFile];
 
-                        foreach (byte[] byt in pep.Peptide.ProteinReferences[protRef].Keys)
+                        foreach (byte[] sequence in pep.Peptide.ProteinReferences[dbFile].Keys)
                         {
-                            foreach (int protref in references[byt])
+                            foreach (int proteinKey in references[sequence])
                             {
-                                PeptideEvidenceType pepE = GeneratePeptideEvidenceType(mappingIdentifier, protref, peptideType, isDecoy);
+                                PeptideEvidenceType pepE = GeneratePeptideEvidenceType(mappingIdentifier, proteinKey, peptideType, isDecoy);
 
                                 _peptides.PeptideEvidenceTypes.Add(pepE);
 
@@ -1138,22 +1138,22 @@ namespace MSAmanda.CommandLine
         /// Generates the PeptideEvidence for the PepType
         /// </summary>
         /// <param name="mappingIdentifier"></param>
-        /// <param name="x"></param>
-        /// <param name="p"></param>
+        /// <param name="proteinKey"></param>
+        /// <param name="peptideType"></param>
         /// <param name="isDecoy"></param>
         /// <returns></returns>
-        private PeptideEvidenceType GeneratePeptideEvidenceType(Dictionary<int, string> mappingIdentifier, int x, PeptideType p, bool isDecoy)
+        private PeptideEvidenceType GeneratePeptideEvidenceType(Dictionary<int, string> mappingIdentifier, int proteinKey, PeptideType peptideType, bool isDecoy)
         {
             PeptideEvidenceType pepE = new PeptideEvidenceType
             {
-                dBSequence_ref = MSConstants.DbSeqPrefix + mappingIdentifier[x],
-                peptide_ref = p.id,
+                dBSequence_ref = MSConstants.DbSeqPrefix + mappingIdentifier[proteinKey],
+                peptide_ref = peptideType.id,
                 isDecoy = isDecoy
             };
             // The evidence ID is the peptide ID followed by the protein identifier. This makes the
             // same peptide on the same protein give the same ID across spectra, so it is written
             // only once.
-            pepE.id = pepE.peptide_ref + MSConstants.MsSeparator + mappingIdentifier[x];
+            pepE.id = pepE.peptide_ref + MSConstants.MsSeparator + mappingIdentifier[proteinKey];
             return pepE;
         }
 
@@ -1205,16 +1205,16 @@ namespace MSAmanda.CommandLine
         /// <summary>
         /// Creates Spectrum-Identification-ItemType
         /// </summary>
-        /// <param name="p"></param>
+        /// <param name="peptideType"></param>
         /// <param name="pep"></param>
         /// <param name="score"></param>
         /// <returns></returns>
-        private SpectrumIdentificationItemType CreateSpectrumIdentificationItemType(PeptideType p, PeptideWithPrecursor pep, double score)
+        private SpectrumIdentificationItemType CreateSpectrumIdentificationItemType(PeptideType peptideType, PeptideWithPrecursor pep, double score)
         {
             return new SpectrumIdentificationItemType
             {
                 id = MSConstants.SpecItemIdPrefix + _countSpecItems,
-                peptide_ref = p.id,
+                peptide_ref = peptideType.id,
                 chargeState = pep.Precursor.Charge,
                 experimentalMassToCharge = pep.Precursor.MOverZ,
                 calculatedMassToChargeSpecified = true,
