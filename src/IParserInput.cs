@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
-using CMD = MSAmanda.CommandLine;
 using Utils = MSAmanda.Utils;
-using Core = MSAmanda.Core;
-using System.Numerics;
-using System.Xml.Serialization;
 
 namespace MSAmanda.CommandLine
 {

@@ -158,11 +158,10 @@ namespace MSAmanda.CommandLine
                     case "-f":
                         if (CheckValue(args, i + 1, args[i]))
                         {
-                            var fileFormat = 0;
                             // A non-numeric format falls back to 1 (csv). Any other number is
                             // passed on unchanged, and ShowChosenFileFormat reports csv for
                             // everything but 2.
-                            if (!int.TryParse(args[i + 1], out fileFormat))
+                            if (!int.TryParse(args[i + 1], out var fileFormat))
                             {
                                 _chooseFileFormat = 1;
                                 Helper.WriteMessage($"Could not parse fileformat {args[i + 1]}, using default fileformat .csv.", true);
@@ -247,10 +246,9 @@ namespace MSAmanda.CommandLine
 
             if (args.Length == 4)
             {
-                var fileFormat = 0;
                 // With four arguments, a non-numeric fourth argument is taken as the output path
                 // rather than a format.
-                if (!int.TryParse(args[3], out fileFormat))
+                if (!int.TryParse(args[3], out var fileFormat))
                 {
                     GetFilepaths(args[3]);
                     _chooseFileFormat = 1;
@@ -264,8 +262,7 @@ namespace MSAmanda.CommandLine
 
             if (args.Length == 5)
             {
-                var fileFormat = 0;
-                if (!int.TryParse(args[3], out fileFormat))
+                if (!int.TryParse(args[3], out var fileFormat))
                 {
                     _chooseFileFormat = 1;
                     Helper.WriteMessage($"Could not parse fileformat {args[3]}, using default fileformat .csv.", true);
@@ -465,10 +462,10 @@ namespace MSAmanda.CommandLine
                 return false;
             }
 
-            var filenamLength = Path.GetFileNameWithoutExtension(dbFileName).Length;
+            var filenameLength = Path.GetFileNameWithoutExtension(dbFileName).Length;
             // The limit applies to the name without extension; exactly 80 characters is still
             // accepted.
-            if (filenamLength > 80)
+            if (filenameLength > 80)
             {
                 Helper.WriteMessage("Cannot parse database file: " + dbFileName + ". Filename must be shorter than 80 characters!", true);
                 return false;

@@ -342,21 +342,21 @@ namespace MSAmanda.CommandLine
             {
                 throw new Exception("Cannot find file " + instrumentsFile);
             }
-            var r = new XmlTextReader(instrumentsFile);
+            var reader = new XmlTextReader(instrumentsFile);
             // External resources referenced by the XML are not resolved.
-            r.XmlResolver = null;
+            reader.XmlResolver = null;
 
             try
             {
-                while (r.Read())
+                while (reader.Read())
                 {
-                    if (r.Name.Equals("setting"))
+                    if (reader.Name.Equals("setting"))
                     {
-                        while (r.MoveToNextAttribute())
+                        while (reader.MoveToNextAttribute())
                         {
-                            if (r.Name.Equals("name"))
+                            if (reader.Name.Equals("name"))
                             {
-                                instruments.Add(r.Value);
+                                instruments.Add(reader.Value);
                             }
                         }
                     }
@@ -364,7 +364,7 @@ namespace MSAmanda.CommandLine
             }
             finally
             {
-                r.Close();
+                reader.Close();
             }
             return instruments.ToArray();
         }
@@ -385,9 +385,9 @@ namespace MSAmanda.CommandLine
         /// Returns -1 for empty or unparseable text, so -1 cannot be told apart from a real value
         /// of -1.
         /// </summary>
-        public double GetDoubleFromString(string p)
+        public double GetDoubleFromString(string text)
         {
-            if (string.IsNullOrEmpty(p))
+            if (string.IsNullOrEmpty(text))
             {
                 return -1;
             }
@@ -396,13 +396,13 @@ namespace MSAmanda.CommandLine
                 double value;
                 // Text containing a dot is read culture-independently; otherwise a comma is taken
                 // as the decimal separator of the current culture.
-                if (p.Contains("."))
+                if (text.Contains("."))
                 {
-                    value = double.Parse(p, CultureInfo.InvariantCulture);
+                    value = double.Parse(text, CultureInfo.InvariantCulture);
                 }
                 else
                 {
-                    value = double.Parse(ReplaceDecimalSeperator(p));
+                    value = double.Parse(ReplaceDecimalSeperator(text));
                 }
                 return value;
             }
@@ -416,15 +416,15 @@ namespace MSAmanda.CommandLine
         /// <summary>
         /// Returns -1 for empty or unparseable text, using the current culture.
         /// </summary>
-        public int GetIntFromString(string p)
+        public int GetIntFromString(string text)
         {
-            if (string.IsNullOrEmpty(p))
+            if (string.IsNullOrEmpty(text))
             {
                 return -1;
             }
             try
             {
-                return int.Parse(p);
+                return int.Parse(text);
             }
             catch (Exception)
             {

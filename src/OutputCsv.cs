@@ -67,26 +67,25 @@ namespace MSAmanda.CommandLine
             var b = new StringBuilder();
             foreach (var score in results.Keys)
             {
-                foreach (var r in results[score])
+                foreach (var match in results[score])
                 {
-                    var strSequence = "";
-                    var strModification = GetModificationString(r.Peptide.Sequence, r.Peptide.Modifications, out strSequence);
+                    var strModification = GetModificationString(match.Peptide.Sequence, match.Peptide.Modifications, out var strSequence);
                     b.Append(spec.ScanNumber).Append("\t");
                     // Throws KeyNotFoundException if the spectrum id has no title entry.
                     b.Append(specTitleMap[spec.SpectrumId]).Append("\t");
                     b.Append(strSequence).Append("\t");
                     b.Append(strModification).Append("\t");
-                    b.Append(GetProteinString(r.Peptide.ProteinReferences, mappingIdentifier)).Append("\t");
+                    b.Append(GetProteinString(match.Peptide.ProteinReferences, mappingIdentifier)).Append("\t");
                     // Amanda Score column is -10*log10 of the weighted probability. For example, a
                     // probability of 0.001 gives 30, and 1e-5 gives 50. A score of 0 yields
                     // positive infinity.
                     b.Append(-10 * Math.Log10(score)).Append("\t");
                     b.Append(score).Append("\t");
-                    b.Append(r.Peptide.MSAmandaRank).Append("\t");
-                    b.Append(r.Precursor.MOverZ).Append("\t");
-                    b.Append(r.Precursor.Charge).Append("\t");
+                    b.Append(match.Peptide.MSAmandaRank).Append("\t");
+                    b.Append(match.Precursor.MOverZ).Append("\t");
+                    b.Append(match.Precursor.Charge).Append("\t");
                     b.Append(spec.RT).Append("\t");
-                    b.Append(r.Peptide.MatchedIons).Append("\t");
+                    b.Append(match.Peptide.MatchedIons).Append("\t");
                     // Rows end in a bare "\n", not Environment.NewLine, so the line endings do not
                     // depend on the platform.
                     b.Append(spectrumFileName).Append("\n");

@@ -56,8 +56,7 @@ namespace MSAmanda.CommandLine
         public bool ParseOboFiles(string filepathUnimod)
         {
             LibParser parserUnimod = new LibParser();
-            bool resUnimod;
-            _unimodDictionary = parserUnimod.ParseLib(filepathUnimod, out resUnimod);
+            _unimodDictionary = parserUnimod.ParseLib(filepathUnimod, out var resUnimod);
 
             return resUnimod;
         }
@@ -70,8 +69,7 @@ namespace MSAmanda.CommandLine
         public bool ParsePsiFile(string filepathPsi)
         {
             LibParser parserPsi = new LibParser();
-            bool resPsi;
-            _psiDictionary = parserPsi.ParseLib(filepathPsi, out resPsi);
+            _psiDictionary = parserPsi.ParseLib(filepathPsi, out var resPsi);
 
             return resPsi;
         }

@@ -421,8 +421,6 @@ namespace MSAmanda.CommandLine
 
             var monoisotopic = true;
 
-            var precursor = true;
-
             try
             {
                 // The non-short-circuit '&' calls Read once more after a failure, and the loop
@@ -566,20 +564,20 @@ namespace MSAmanda.CommandLine
                                 break;
 
                             case "MS1_TOL":
-                                var tempMassUnit = "";
+                                var ms1MassUnit = "";
                                 while (reader.MoveToNextAttribute())
                                     if (reader.Name.ToUpper() == "UNIT")
-                                        tempMassUnit = reader.Value.ToUpper();
+                                        ms1MassUnit = reader.Value.ToUpper();
 
                                 // The unit attribute is required. Without it the value is "" and
                                 // the element fails.
-                                if (tempMassUnit != "DA" && tempMassUnit != "PPM" && tempMassUnit != "MMU")
+                                if (ms1MassUnit != "DA" && ms1MassUnit != "PPM" && ms1MassUnit != "MMU")
                                 {
                                     _helper.WriteMessage("Cannot parse MS1 mass unit :" + reader.Value);
                                     result = false;
                                 }
                                 else
-                                    switch (tempMassUnit)
+                                    switch (ms1MassUnit)
                                     {
                                         case "DA":
                                             massUnitPrecursorMass = MassUnit.DA;
@@ -636,18 +634,18 @@ namespace MSAmanda.CommandLine
                                 break;
 
                             case "MS2_TOL":
-                                var tempMassUnit1 = "";
+                                var ms2MassUnit = "";
                                 while (reader.MoveToNextAttribute())
                                     if (reader.Name.ToUpper() == "UNIT")
-                                        tempMassUnit1 = reader.Value.ToUpper();
+                                        ms2MassUnit = reader.Value.ToUpper();
 
-                                if (tempMassUnit1 != "DA" && tempMassUnit1 != "PPM" && tempMassUnit1 != "MMU")
+                                if (ms2MassUnit != "DA" && ms2MassUnit != "PPM" && ms2MassUnit != "MMU")
                                 {
                                     _helper.WriteMessage("Cannot parse MS2 mass unit :" + reader.Value);
                                     result = false;
                                 }
                                 else
-                                    switch (tempMassUnit1)
+                                    switch (ms2MassUnit)
                                     {
                                         case "DA":
                                             massUnitFragmentMass = MassUnit.DA;
@@ -702,8 +700,7 @@ namespace MSAmanda.CommandLine
 
                             case "MAX_RANK":
                                 reader.Read();
-                                var maxRank = 0;
-                                if (!Int32.TryParse(reader.Value, out maxRank))
+                                if (!Int32.TryParse(reader.Value, out var maxRank))
                                     result = false;
                                 _settings.MaxRank = maxRank;
                                 // Values above 999 are clamped to 999 with a message. Values below
@@ -722,25 +719,21 @@ namespace MSAmanda.CommandLine
 
                             case "GENERATE_DECOY":
                                 reader.Read();
-                                // Reuses the local 'precursor' only as a parse target for the
-                                // decoy flag.
-                                if (!Boolean.TryParse(reader.Value, out precursor))
+                                if (!Boolean.TryParse(reader.Value, out var generateDecoy))
                                     result = false;
-                                _settings.GenerateDecoyDb = precursor;
+                                _settings.GenerateDecoyDb = generateDecoy;
                                 break;
 
                             case "PERFORMDEISOTOPING":
                                 reader.Read();
-                                var deisotope = false;
-                                if (!Boolean.TryParse(reader.Value, out deisotope))
+                                if (!Boolean.TryParse(reader.Value, out var deisotope))
                                     result = false;
                                 _settings.PerformDeisotoping = deisotope;
                                 break;
 
                             case "MAXNOMODIFS":
                                 reader.Read();
-                                var maxNoSameModifs = 0;
-                                if (!Int32.TryParse(reader.Value, out maxNoSameModifs))
+                                if (!Int32.TryParse(reader.Value, out var maxNoSameModifs))
                                     result = false;
                                 _settings.MaxNoModifs = maxNoSameModifs;
                                 // Out-of-range values are clamped to 0..10 instead of failing, so
@@ -759,8 +752,7 @@ namespace MSAmanda.CommandLine
 
                             case "MAXNODYNMODIFS":
                                 reader.Read();
-                                var maxDynModifs = 0;
-                                if (!Int32.TryParse(reader.Value, out maxDynModifs))
+                                if (!Int32.TryParse(reader.Value, out var maxDynModifs))
                                     result = false;
                                 _settings.MaxNoDynModifs = maxDynModifs;
                                 // Clamped to 0..10 in the same way as MAXNOMODIFS.
@@ -778,8 +770,7 @@ namespace MSAmanda.CommandLine
 
                             case "MAXNUMBERMODSITES":
                                 reader.Read();
-                                var maxNoModSites = 0;
-                                if (!Int32.TryParse(reader.Value, out maxNoModSites))
+                                if (!Int32.TryParse(reader.Value, out var maxNoModSites))
                                     result = false;
                                 _settings.MaxNumberModSites = maxNoModSites;
                                 // Clamped to 0..20.
@@ -797,8 +788,7 @@ namespace MSAmanda.CommandLine
 
                             case "MAXNUMBERNEUTRALLOSS":
                                 reader.Read();
-                                var noSameNLs = 0;
-                                if (!Int32.TryParse(reader.Value, out noSameNLs))
+                                if (!Int32.TryParse(reader.Value, out var noSameNLs))
                                     result = false;
                                 _settings.MaxNumberNeutralLoss = noSameNLs;
                                 // Clamped to 0..5.
@@ -816,8 +806,7 @@ namespace MSAmanda.CommandLine
 
                             case "MAXNUMBERNEUTRALLOSSMODIFICATIONS":
                                 reader.Read();
-                                var noMaxNLs = 0;
-                                if (!Int32.TryParse(reader.Value, out noMaxNLs))
+                                if (!Int32.TryParse(reader.Value, out var noMaxNLs))
                                     result = false;
                                 _settings.MaxNumberNeutralLossModifications = noMaxNLs;
                                 // Clamped to 0..5.
@@ -835,8 +824,7 @@ namespace MSAmanda.CommandLine
 
                             case "MINIMUMPEPLENGTH":
                                 reader.Read();
-                                var peplength = 0;
-                                if (!Int32.TryParse(reader.Value, out peplength))
+                                if (!Int32.TryParse(reader.Value, out var peplength))
                                     result = false;
                                 if (peplength < 0 || peplength > 20)
                                 {
@@ -847,8 +835,7 @@ namespace MSAmanda.CommandLine
                                 break;
                             case "MAXIMUMPEPLENGTH":
                                 reader.Read();
-                                var maxpeplength = 0;
-                                if (!Int32.TryParse(reader.Value, out maxpeplength))
+                                if (!Int32.TryParse(reader.Value, out var maxpeplength))
                                     result = false;
                                 if (maxpeplength < 0 || maxpeplength > 60)
                                 {
@@ -859,8 +846,7 @@ namespace MSAmanda.CommandLine
                                 break;
                             case "REPORTBOTHBESTHITSFORTD":
                                 reader.Read();
-                                var reportBoth = false;
-                                if (!Boolean.TryParse(reader.Value, out reportBoth))
+                                if (!Boolean.TryParse(reader.Value, out var reportBoth))
                                     result = false;
                                 _settings.ReportBothBestHitsForTD = reportBoth;
                                 break;
@@ -893,7 +879,6 @@ namespace MSAmanda.CommandLine
                                 break;
                             case "CONSIDERED_CHARGES":
                                 reader.Read();
-                                var charge = 0;
                                 var charges = reader.Value.Split(',');
                                 for (var j = 0; j < charges.Length; j++)
                                 {
@@ -901,24 +886,21 @@ namespace MSAmanda.CommandLine
                                     // and 3. Entries that do not parse are skipped silently,
                                     // duplicates are kept, and values add to any earlier
                                     // CONSIDERED_CHARGES element.
-                                    if (Int32.TryParse(charges[j].Trim(new[] { '+' }), out charge))
+                                    if (Int32.TryParse(charges[j].Trim(new[] { '+' }), out var charge))
                                         _settings.ConsideredCharges.Add(charge);
                                 }
                                 break;
                             case "COMBINE_CONSIDERED_CHARGES":
                                 reader.Read();
-                                bool combineCharges;
-                                if (!Boolean.TryParse(reader.Value, out combineCharges))
+                                if (!Boolean.TryParse(reader.Value, out var combineCharges))
                                     result = false;
                                 _settings.CombineConsideredCharges = combineCharges;
                                 break;
                             case "LOADEDPROTEINSATONCE":
                                 reader.Read();
-                                // The initial 1000 is replaced by TryParse, which writes 0 on
-                                // failure. A failed parse therefore clamps to 1000 but also sets
-                                // result to false.
-                                var loadedProteins = 1000;
-                                if (!Int32.TryParse(reader.Value, out loadedProteins))
+                                // TryParse writes 0 on failure. A failed parse therefore clamps
+                                // to 1000 but also sets result to false.
+                                if (!Int32.TryParse(reader.Value, out var loadedProteins))
                                     result = false;
                                 _settings.LoadedProteinsAtOnce = loadedProteins;
                                 // Clamped to 1000..500000.
@@ -937,8 +919,7 @@ namespace MSAmanda.CommandLine
 
                             case "LOADEDSPECTRAATONCE":
                                 reader.Read();
-                                var loadedSpectra = 1000;
-                                if (!Int32.TryParse(reader.Value, out loadedSpectra))
+                                if (!Int32.TryParse(reader.Value, out var loadedSpectra))
                                     result = false;
                                 _settings.LoadedSpectraAtOnce = loadedSpectra;
                                 // Clamped to 1000..50000.
